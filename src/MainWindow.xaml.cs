@@ -231,7 +231,7 @@ namespace Game_Tetris
             // up more often than O.
             int gap = random.Next(0, Enum.GetValues(typeof(Figures)).Length);
             // Столбец, где создастся фигура
-            int col = random.Next(2, 9);
+            int col = random.Next(2, 7);
             List<Rectangle> rectangles = new List<Rectangle>(); // Список фигур
             Figures figures = (Figures)gap; // Тип фигуры случайный
 
