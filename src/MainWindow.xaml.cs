@@ -1769,9 +1769,8 @@ namespace Game_Tetris
 
         private void Save_Button_Click(object sender, RoutedEventArgs e)
         {
-            // The save is written before the slot is checked, so it is also written when no slot
-            // was picked; the caption changes only for slots 1 to 6.
-            saves.Add_Save(level, score, current_figure, all_figures, tickCount);
+            // The save goes into the picked slot; with none picked (0) nothing is saved.
+            saves.Add_Save(select_slot, level, score, current_figure, all_figures, tickCount);
             if (select_slot == 1)
             {
                 Slot_1.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF124C81"));

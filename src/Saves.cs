@@ -163,33 +163,34 @@ namespace Game_Tetris{
 
         private List<Save_> saves;
         /// <summary>
-        /// Add_Save stops accepting saves once this many exist; Find_Saves fills at most six slot
-        /// buttons.
+        /// Slots are numbered 1 to count - 1; Add_Save writes nothing for any other number.
         /// </summary>
         private int count = 7; //7 -- Количество сохранений (!!Лучше не изменять!!)
         public Saves_() { saves = new List<Save_>(); }
 
         /// <summary>
-        /// Добавление сохранений в общую область сохранений, пока остались свободные слоты
+        /// Добавление сохранения в выбранный слот
         /// </summary>
+        /// <param name="number"></param>
         /// <param name="level"></param>
         /// <param name="score"></param>
         /// <param name="current_figure"></param>
         /// <param name="all_figures"></param>
-        public void Add_Save(int level, int score, List<Rectangle> current_figure, List<List<Rectangle>> all_figures, int timer_tick)
+        public void Add_Save(int number, int level, int score, List<Rectangle> current_figure, List<List<Rectangle>> all_figures, int timer_tick)
         {
-            // When all slots are taken the call does nothing and no file is written.
-            if (saves.Count < count)
+            // Outside slots 1 to 6 (none picked) the call does nothing and no file is written.
+            if (number > 0 && number < count)
             {
-                // Numbers start at 1, so the file name and Number match: the first save is
-                // save1.xml.
-                Save_ save = new Save_(saves.Count + 1, level, score, current_figure, all_figures, timer_tick);
+                // The file name and Number match the slot: slot 1 is save1.xml. A new save
+                // replaces the slot's earlier one.
+                Save_ save = new Save_(number, level, score, current_figure, all_figures, timer_tick);
+                saves.RemoveAll(old => old.Number == number);
                 saves.Add(save);
 
                 XmlSerializer ser = new XmlSerializer(typeof(Save_));
 
                 // FileMode.Create overwrites an existing file with the same slot number.
-                using (FileStream fs = new FileStream("save"+ saves.Count.ToString() + ".xml", FileMode.Create, FileAccess.Write, FileShare.None))
+                using (FileStream fs = new FileStream("save"+ number.ToString() + ".xml", FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     ser.Serialize(fs, save);
                 }
@@ -203,13 +204,8 @@ namespace Game_Tetris{
         /// <returns></returns>
         public Save_ Select_Save(int sel)
         {
-            try
-            {
-                // sel is 1-based; an index outside the list is caught and null is returned
-                // instead.
-                return saves[sel - 1];
-            }
-            catch { return null; }
+            // sel is the slot number; null when no save holds it.
+            return saves.Find(save => save.Number == sel);
         }
 
         public void Load_Saves(Button Slot_1, Button Slot_2, Button Slot_3, Button Slot_4, Button Slot_5, Button Slot_6)
@@ -234,11 +230,7 @@ namespace Game_Tetris{
                     // returns them.
                     FileInfo[] saves = folder.GetFiles("*.xml");
 
-                    int k = 0;
                     foreach (FileInfo file in saves) {
-                        // k counts files, not valid saves, and picks which slot button shows this
-                        // entry.
-                        k++;
                         var ser = new XmlSerializer(typeof(Save_));
 
                         // The file is opened by name relative to the working directory, the same
@@ -248,33 +240,32 @@ namespace Game_Tetris{
                             Save_ sav;
                             sav = (Save_)ser.Deserialize(reader);
 
-                            // Saves are appended in file order, so Select_Save indices follow the
-                            // slot buttons filled here.
+                            // Select_Save finds a save by its Number, the slot button filled here.
                             this.saves.Add(sav);
 
-                            // Files beyond the sixth are still loaded into the list but get no
+                            // A Number outside 1 to 6 is still loaded into the list but gets no
                             // slot button.
-                            if (k == 1)
+                            if (sav.Number == 1)
                             {
                                 Slot_1.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
-                            else if (k == 2)
+                            else if (sav.Number == 2)
                             {
                                 Slot_2.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
-                            else if (k == 3)
+                            else if (sav.Number == 3)
                             {
                                 Slot_3.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
-                            else if (k == 4)
+                            else if (sav.Number == 4)
                             {
                                 Slot_4.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
-                            else if (k == 5)
+                            else if (sav.Number == 5)
                             {
                                 Slot_5.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
-                            else if (k == 6)
+                            else if (sav.Number == 6)
                             {
                                 Slot_6.Content = "Уровень: " + sav.Level + ", счёт: " + sav.Score + ", время: " + sav.TimerTick;
                             }
