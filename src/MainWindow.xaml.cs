@@ -1812,6 +1812,8 @@ namespace Game_Tetris
             {
                 return;
             }
+            // A game loaded from the game-over panel is resumed through the menu.
+            Defeat_Panel.Visibility = Visibility.Collapsed;
             // Only level, score, blocks and tickCount are restored. Gravity speed, the queue and
             // the clock labels stay as they were.
             level = s.Level;
