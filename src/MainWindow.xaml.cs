@@ -169,6 +169,7 @@ namespace Game_Tetris
             queue_figures.Enqueue(Create_Figure());
             queue_figures.Enqueue(Create_Figure());
             queue_figures.Enqueue(Create_Figure());
+            Draw_Queue();
         }
 
         /// <summary>
@@ -184,6 +185,36 @@ namespace Game_Tetris
                 Field.Children.Add(rect);
             }
             queue_figures.Enqueue(Create_Figure());
+            Draw_Queue();
+        }
+        /// <summary>
+        /// Отрисовка следующих фигур
+        /// </summary>
+        private void Draw_Queue()
+        {
+            // The queued blocks go onto the field later, so the grids show copies of them, in
+            // queue order, 15 px a cell to fit four cells into the 60 px height.
+            Grid[] grids = { First_Figure, Second_Figure, Third_Figure };
+            int n = 0;
+            foreach (List<Rectangle> figure in queue_figures)
+            {
+                int min_row = figure.Min(rect => Grid.GetRow(rect));
+                int min_col = figure.Min(rect => Grid.GetColumn(rect));
+                grids[n].Children.Clear();
+                foreach (Rectangle rect in figure)
+                {
+                    grids[n].Children.Add(new Rectangle
+                    {
+                        Style = rect.Style,
+                        Width = 14,
+                        Height = 14,
+                        HorizontalAlignment = HorizontalAlignment.Left,
+                        VerticalAlignment = VerticalAlignment.Top,
+                        Margin = new Thickness((Grid.GetColumn(rect) - min_col) * 15, (Grid.GetRow(rect) - min_row) * 15, 0, 0)
+                    });
+                }
+                n++;
+            }
         }
         /// <summary>
         /// Повышение уровня
