@@ -1184,13 +1184,7 @@ namespace Game_Tetris
         private void Timer_Elapsed_time(object sender, EventArgs e)
         {
             tickCount++;
-            // Minutes roll into hours before seconds roll into minutes, so the carry into hours
-            // shows one tick late.
-            if (minuts == 59)
-            {
-                hours++;
-                minuts = 0;
-            }
+            // Seconds roll into minutes first, then minutes into hours at 60.
             if (seconds == 59)
             {
                 minuts++;
@@ -1199,6 +1193,11 @@ namespace Game_Tetris
             else
             {
                 seconds++;
+            }
+            if (minuts == 60)
+            {
+                hours++;
+                minuts = 0;
             }
             // Each part is padded to two digits, so 5 seconds shows as 05.
             string hours_string = "";
@@ -1530,8 +1529,8 @@ namespace Game_Tetris
             timer_Figures.Start();
             
 
-            // The clock is reset, but tickCount, the value used by saves and records, is not.
-            seconds = 0; minuts = 0; hours = 0;
+            // The clock and tickCount, the value used by saves and records, start from zero.
+            seconds = 0; minuts = 0; hours = 0; tickCount = 0;
             score = 0;
             Score.Content = 0;
             level = 1;
@@ -1899,7 +1898,7 @@ namespace Game_Tetris
                 }
                 all_figures.Add(temp);
             }
-            // tickCount is restored but the clock is reset to 00:00:00 in Update_Field.
+            // tickCount is restored and the clock continues from it in Update_Field.
             tickCount = s.TimerTick;
             Level_Label.Content =  "Level " + level.ToString();
             Score.Content = score;
@@ -1915,9 +1914,9 @@ namespace Game_Tetris
         /// </summary>
         private void Update_Field()
         {
-            seconds = 0;
-            minuts = 0;
-            hours = 0;
+            seconds = tickCount % 60;
+            minuts = tickCount / 60 % 60;
+            hours = tickCount / 3600;
             List<Rectangle> temp = new List<Rectangle> ();
             // Every Rectangle is taken off, including ghosts and trails; the Border cells of the
             // grid stay.
