@@ -45,13 +45,13 @@ namespace Game_Tetris
         List<Rectangle> trails = new List<Rectangle>();
         /// <summary>
         /// isMove_animation is set by a left click before a drop and cleared when the drop
-        /// finishes; while it is set, Shift_Animation does not commit new rows.
+        /// finishes.
         /// </summary>
         bool isVolume = true, isMove_animation;
         double time = 0.5;
         /// <summary>
-        /// Set during a drop or rotation; mouse steering, rotation and further drops are ignored
-        /// until it clears.
+        /// Set during a drop or rotation; gravity, swaps, mouse steering, rotation and further
+        /// drops are ignored until it clears.
         /// </summary>
         private bool isAnimating = false;
         /// <summary>
@@ -226,9 +226,8 @@ namespace Game_Tetris
              int new_level = score / 250 + 1;
             if (new_level > level) // Если счёт повысился на 250 - меняем интервал таймера и уровень
             {
-                // The interval moves by only 100 ms per call, even when the level changes by more
-                // than one step.
-                timer_Figures.Interval = TimeSpan.FromMilliseconds(timer_Figures.Interval.TotalMilliseconds - 100);
+                // 100 ms faster per level from 1000 ms at level 1, down to 100 ms from level 10 on.
+                timer_Figures.Interval = TimeSpan.FromMilliseconds(Math.Max(1100 - 100 * new_level, 100));
                 // time is only adjusted when the level before the change is exactly 6.
                 if (level == 6)
                 {
@@ -239,7 +238,7 @@ namespace Game_Tetris
             }
             else if(new_level < level)
             {
-                timer_Figures.Interval = TimeSpan.FromMilliseconds(timer_Figures.Interval.TotalMilliseconds + 100);
+                timer_Figures.Interval = TimeSpan.FromMilliseconds(Math.Max(1100 - 100 * new_level, 100));
                 if (level == 6)
                 {
                     time += 0.1;
@@ -780,6 +779,8 @@ namespace Game_Tetris
         /// </summary>
         private void Move_Figure()
         {
+            // A drop or rotation still running commits the figure's rows itself.
+            if (isAnimating) return;
             // Set when any block would reach the floor or a settled block on the next row; the
             // whole figure then locks instead of moving.
             bool isMove = false;
@@ -1001,8 +1002,9 @@ namespace Game_Tetris
                     return;
                 }
                 // Everything above the lowest cleared row moves down by the number of cleared
-                // rows. Example: rows 17 and 18 cleared moves every block above 18 down 2.
-                Shift_Row(all_shift, rows[rows.Count - 1]); // Сдвиг оставшихся рамок вниз
+                // rows below it. Example: rows 15 and 18 cleared moves blocks in rows 16 and 17
+                // down 1 and blocks above 15 down 2.
+                Shift_Row(rows, rows[rows.Count - 1]); // Сдвиг оставшихся рамок вниз
                 
             };
             storyboard.Begin();
@@ -1010,17 +1012,16 @@ namespace Game_Tetris
         /// <summary>
         /// Сдвиг рамок вниз
         /// </summary>
-        private void Shift_Row(int row, int line_row)
+        private void Shift_Row(List<int> rows, int line_row)
         {
             foreach (var item in all_figures)
             {
                 foreach (var rect in item)
                 {
-                    // Only blocks above line_row move; blocks between two cleared rows also move
-                    // by the full count.
+                    // Only blocks above line_row move, each by the cleared rows below it.
                     if (Grid.GetRow(rect) < line_row) // Если рамки выше уничтоженного ряда, то сдвигаем их на количество уничтоженных рядов
                     {
-                        Shift_Animation(rect, Grid.GetRow(rect), Grid.GetRow(rect) + row);
+                        Shift_Animation(rect, Grid.GetRow(rect), Grid.GetRow(rect) + rows.Count(r => r > Grid.GetRow(rect)));
                     }
                 }
             }
@@ -1067,12 +1068,7 @@ namespace Game_Tetris
             animation.Completed += (s, e) =>
             {
                 transform.Y = 0;
-                // While a left-click drop is running, the row is not committed; the block snaps
-                // back to its old row when the transform resets.
-                if (!isMove_animation)
-                {
-                    Grid.SetRow(rect, end_row);
-                }
+                Grid.SetRow(rect, end_row);
                 counter++;
             };
 
@@ -1247,8 +1243,8 @@ namespace Game_Tetris
         /// </summary>
         private void Change_Figure()
         {
-            // A swap costs 10 points and is refused at score 0.
-            if (score != 0)
+            // A swap costs 10 points and is refused at score 0 and during a drop or rotation.
+            if (score != 0 && !isAnimating)
             {
                 if (isVolume)
                 {
@@ -1450,8 +1446,8 @@ namespace Game_Tetris
             List<Rectangle> projectedRectangles = new List<Rectangle>();
             foreach (var rect in current_figure)
             {
-                // The ghost column is computed from the moved block and the cursor column.
-                int project = targetColumn + Grid.GetColumn(rect) - minColumnInFigure;
+                // The block has already moved to its target column, so the ghost takes that column.
+                int project = Grid.GetColumn(rect);
                 if (project < 0 || project >= Field.ColumnDefinitions.Count)
                 {
                     return;
@@ -1657,8 +1653,6 @@ namespace Game_Tetris
             // ignored in Move_Down_Figure.
             if(!isDestroying)
             {
-                // Set before the drop, so a row shift still running keeps its blocks at their old
-                // rows.
                 isMove_animation = true;
                 RemoveProjection();
                 Move_Down_Figure();
@@ -1668,10 +1662,12 @@ namespace Game_Tetris
         private void Resume_Button_Click(object sender, RoutedEventArgs e)
         {
             Storyboard sb = (Storyboard)FindResource("Menu_Animation_Off");
-            // This handler stays subscribed after it runs, so later uses of Menu_Animation_Off run
-            // it again and restart both timers.
-            sb.Completed += (s, ev) =>
+            // The handler unsubscribes itself, as in Restart_Click, so resumes do not pile up.
+            EventHandler handler = null;
+            handler = (s, ev) =>
             {
+                sb.Completed -= handler;
+
                 Menu_Background.Visibility = Visibility.Collapsed;
                 Menu_Panel.Visibility = Visibility.Collapsed;
                 Restart_Button.Visibility = Visibility.Collapsed;
@@ -1680,6 +1676,7 @@ namespace Game_Tetris
                 timer.Start();
                 timer_Figures.Start();
             };
+            sb.Completed += handler;
             sb.Begin();
         }
 

@@ -38,16 +38,24 @@ namespace Game_Tetris{
             {
                 return;
             }
-            using (BinaryReader reader = new BinaryReader(File.OpenRead("records.dat")))
+            try
             {
-                // Read order must match the write order in Save_Records exactly; reordering either
-                // side corrupts every value after the change.
-                level = reader.ReadInt32();
-                score = reader.ReadInt32();
-                tick_count = reader.ReadInt32();
-                seconds = reader.ReadString();
-                minuts = reader.ReadString();
-                hours = reader.ReadString();
+                using (BinaryReader reader = new BinaryReader(File.OpenRead("records.dat")))
+                {
+                    // Read order must match the write order in Save_Records exactly; reordering
+                    // either side corrupts every value after the change.
+                    level = reader.ReadInt32();
+                    score = reader.ReadInt32();
+                    tick_count = reader.ReadInt32();
+                    seconds = reader.ReadString();
+                    minuts = reader.ReadString();
+                    hours = reader.ReadString();
+                }
+            }
+            // A locked or truncated file (a failed save empties it first) keeps what was read and
+            // the defaults for the rest.
+            catch (IOException)
+            {
             }
         }
 

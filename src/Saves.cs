@@ -226,9 +226,9 @@ namespace Game_Tetris{
             {
                 try
                 {
-                    // Every .xml file in the folder is treated as a save, in the order GetFiles
-                    // returns them.
-                    FileInfo[] saves = folder.GetFiles("*.xml");
+                    // Only files named as Add_Save names them (save1.xml to save6.xml) are read,
+                    // in the order GetFiles returns them.
+                    FileInfo[] saves = folder.GetFiles("save?.xml");
 
                     foreach (FileInfo file in saves) {
                         var ser = new XmlSerializer(typeof(Save_));
@@ -238,7 +238,16 @@ namespace Game_Tetris{
                         using (Stream reader = File.OpenRead(file.Name))
                         {
                             Save_ sav;
-                            sav = (Save_)ser.Deserialize(reader);
+                            try
+                            {
+                                sav = (Save_)ser.Deserialize(reader);
+                            }
+                            catch (InvalidOperationException)
+                            {
+                                // A file that is not a save is skipped; the files after it are
+                                // still read.
+                                continue;
+                            }
 
                             // Select_Save finds a save by its Number, the slot button filled here.
                             this.saves.Add(sav);
@@ -276,7 +285,8 @@ namespace Game_Tetris{
                 }
                 catch (Exception ex)
                 {
-                    // One failing file ends the loop; saves read before it stay loaded and shown.
+                    // Listing or opening the files failed; saves read before that stay loaded and
+                    // shown.
                     Console.WriteLine(ex.Message);
                 }
             }

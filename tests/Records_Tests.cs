@@ -48,6 +48,24 @@ namespace Game_Tetris.Tests
         }
 
         [Fact]
+        public void A_Truncated_Records_File_Keeps_What_Was_Read()
+        {
+            // Save_Records truncates the file first, so a failed save can leave only part of it.
+            using (BinaryWriter writer = new BinaryWriter(File.Create("records.dat")))
+            {
+                writer.Write(3);
+            }
+
+            new Records_().Save_Records();
+
+            using (BinaryReader reader = new BinaryReader(File.OpenRead("records.dat")))
+            {
+                Assert.Equal(3, reader.ReadInt32());
+                Assert.Equal(0, reader.ReadInt32());
+            }
+        }
+
+        [Fact]
         public void Without_A_Records_File_Save_Writes_Zeros_And_Empty_Times()
         {
             new Records_().Save_Records();
