@@ -256,20 +256,20 @@ namespace Game_Tetris
             // chosen shape.
             int count_blocks = 4; // Кол-во блоков
             // Цвет фигуры
-            int p = random.Next(0, 3);
+            int color_index = random.Next(0, 3);
             // Any Figures value is equally likely, so shapes with more orientations (L, J, T) come
             // up more often than O.
-            int gap = random.Next(0, Enum.GetValues(typeof(Figures)).Length);
+            int figure_index = random.Next(0, Enum.GetValues(typeof(Figures)).Length);
             // Столбец, где создастся фигура
             int col = random.Next(2, 7);
             List<Rectangle> rectangles = new List<Rectangle>(); // Список фигур
-            Figures figures = (Figures)gap; // Тип фигуры случайный
+            Figures figure = (Figures)figure_index; // Тип фигуры случайный
 
             for (int i = 0; i < count_blocks; i++)
             {
                 Rectangle rectangle = new Rectangle();
                 // Определение цвета
-                switch (p)
+                switch (color_index)
                 {
                     case 0:
                         rectangle.Style = (Style)FindResource("Blue_Block_Rect");
@@ -283,7 +283,7 @@ namespace Game_Tetris
                 }
                 
                 // Определение положени блоков фигуры на определённом столбце
-                switch (figures)
+                switch (figure)
                 {
                     // Every shape spawns within rows 0 to 3, which is the red zone.
                     case Figures.O1:    // ##
@@ -630,20 +630,20 @@ namespace Game_Tetris
             isAnimating = true;
             // Shared by all block completion handlers of this call; only the last handler to
             // complete commits the figure.
-            int counter_2 = 0;
+            int counter = 0;
             foreach (Rectangle rect in rectangles)
             {
                 int start_Row = Grid.GetRow(rect);
                 int end_Row = Grid.GetRow(rect) + maxDown;
                 TranslateTransform transform = new TranslateTransform();
                 rect.RenderTransform = transform;
-                double ACell = Field.RowDefinitions[0].ActualHeight;
+                double cell_Height = Field.RowDefinitions[0].ActualHeight;
                 double start_Y = 0;
 
                 // Overshoot target of about one cell height (1.05 rows) for the first key frame.
-                double pero = start_Y + ACell * 1.05;
+                double overshoot_Y = start_Y + cell_Height * 1.05;
                 // Pixel distance for the whole drop. Example: 3 rows of 30 px cells gives 90.
-                double end_Y = (end_Row - start_Row) * ACell;
+                double end_Y = (end_Row - start_Row) * cell_Height;
 
                 // FillBehavior.Stop lets the grid row set in Completed take over from the
                 // transform.
@@ -657,7 +657,7 @@ namespace Game_Tetris
                 animation.KeyFrames.Add(new EasingDoubleKeyFrame
                 {
                     KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)), // Середина
-                    Value = pero, // Сдвиг вниз
+                    Value = overshoot_Y, // Сдвиг вниз
                     EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseIn }
                 });
 
@@ -700,24 +700,24 @@ namespace Game_Tetris
                     Field.Children.Add(trail);
 
                     // Анимация каждого "хвоста"
-                    DoubleAnimation animation_2 = new DoubleAnimation
+                    DoubleAnimation trail_animation = new DoubleAnimation
                     {
                         From = start_Y,
                         To = end_Y,
                         Duration = TimeSpan.FromSeconds(Seconds + i * 0.2),
                         FillBehavior = FillBehavior.Stop
                     };
-                    DoubleAnimation fadeOut_2 = new DoubleAnimation
+                    DoubleAnimation trail_fadeOut = new DoubleAnimation
                     {
                         From = 0.5 - i * 0.1,
                         To = 0,
                         Duration = TimeSpan.FromSeconds(Seconds + i * 0.2),
                         FillBehavior = FillBehavior.Stop
                     };
-                    TranslateTransform transform_2 = new TranslateTransform();
-                    trail.RenderTransform = transform_2;
-                    transform_2.BeginAnimation(TranslateTransform.YProperty, animation_2);
-                    trail.BeginAnimation(Rectangle.OpacityProperty, fadeOut_2);
+                    TranslateTransform trail_transform = new TranslateTransform();
+                    trail.RenderTransform = trail_transform;
+                    trail_transform.BeginAnimation(TranslateTransform.YProperty, trail_animation);
+                    trail.BeginAnimation(Rectangle.OpacityProperty, trail_fadeOut);
                 }
                 
 
@@ -727,7 +727,7 @@ namespace Game_Tetris
                     // The grid row is set only when the animation ends; until then the block's
                     // logical row is still the old one.
                     Grid.SetRow(rect, end_Row);
-                    counter_2++;
+                    counter++;
 
                     // Trails are shared by all blocks, so the first block to finish removes every
                     // trail.
@@ -737,10 +737,10 @@ namespace Game_Tetris
                     }
                     trails.Clear();
                     // Проверка на то, что все анимации закончились
-                    if (counter_2 == rectangles.Count)
+                    if (counter == rectangles.Count)
                     {
                         isMove_animation = false;
-                        counter_2 = 0;
+                        counter = 0;
 
                         isAnimating = false;
 
@@ -783,16 +783,16 @@ namespace Game_Tetris
             if (isAnimating) return;
             // Set when any block would reach the floor or a settled block on the next row; the
             // whole figure then locks instead of moving.
-            bool isMove = false;
+            bool isLanded = false;
                 foreach (Rectangle rect in current_figure)
                 {
                     if (Grid.GetRow(rect) + 1 == All_Rows || Collision(rect, Grid.GetRow(rect) + 1, Grid.GetColumn(rect)))
                     {
-                        isMove = true;
+                        isLanded = true;
                         break;
                     }
                 }
-                if (isMove)
+                if (isLanded)
                 {
                     if (isVolume)
                     {
@@ -1035,12 +1035,12 @@ namespace Game_Tetris
             int counter = 0;
             TranslateTransform transform = new TranslateTransform();
             rect.RenderTransform = transform;
-            double ACell = Field.RowDefinitions[0].ActualHeight;
+            double cell_Height = Field.RowDefinitions[0].ActualHeight;
             double start_Y = 0;
             
-            double pero = start_Y + ACell * 1.05;
+            double overshoot_Y = start_Y + cell_Height * 1.05;
             // Example: a move from row 5 to row 7 with 30 px cells gives 60.
-            double end_Y = (end_row - start_row) * ACell;
+            double end_Y = (end_row - start_row) * cell_Height;
             // Stored in a field, so each call replaces the reference left by the previous block's
             // shift.
             animation = new DoubleAnimationUsingKeyFrames
@@ -1053,7 +1053,7 @@ namespace Game_Tetris
             animation.KeyFrames.Add(new EasingDoubleKeyFrame
             {
                 KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3)), // Середина
-                Value = pero, // Сдвиг вниз
+                Value = overshoot_Y, // Сдвиг вниз
                 EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseIn }
             });
 
@@ -1405,10 +1405,10 @@ namespace Game_Tetris
             foreach (var rect in current_figure)
             {
                 // Вычисляем, где будет находиться фрагмент, относительно минимальной колонки
-                int relativeColumn = Grid.GetColumn(rect);
+                int column = Grid.GetColumn(rect);
                 // Example: blocks in columns 4 and 5 with the cursor in column 7 end in columns 7
                 // and 8.
-                int targetFragmentColumn = relativeColumn + (targetColumn - minColumnInFigure);
+                int targetFragmentColumn = column + (targetColumn - minColumnInFigure);
 
                 // Проверяем выход за границы
                 if (targetFragmentColumn < 0 || targetFragmentColumn >= Field.ColumnDefinitions.Count)
@@ -1438,8 +1438,8 @@ namespace Game_Tetris
             // Перемещаем фигуру, сохраняя относительную структуру
             foreach (var rect in current_figure)
             {
-                int relativeColumn = Grid.GetColumn(rect);
-                Grid.SetColumn(rect, relativeColumn + (targetColumn - minColumnInFigure));
+                int column = Grid.GetColumn(rect);
+                Grid.SetColumn(rect, column + (targetColumn - minColumnInFigure));
                 Field.Children.Add(rect);
             }
             // Создаём "проекцию" падения
@@ -1447,8 +1447,8 @@ namespace Game_Tetris
             foreach (var rect in current_figure)
             {
                 // The block has already moved to its target column, so the ghost takes that column.
-                int project = Grid.GetColumn(rect);
-                if (project < 0 || project >= Field.ColumnDefinitions.Count)
+                int projectedColumn = Grid.GetColumn(rect);
+                if (projectedColumn < 0 || projectedColumn >= Field.ColumnDefinitions.Count)
                 {
                     return;
                 }
@@ -1463,7 +1463,7 @@ namespace Game_Tetris
                     RadiusY = 5
                 };
 
-                Grid.SetColumn(projectedRect, project);
+                Grid.SetColumn(projectedRect, projectedColumn);
                 Grid.SetRow(projectedRect, Grid.GetRow(rect));
 
                 projectedRectangles.Add(projectedRect);
@@ -1531,20 +1531,20 @@ namespace Game_Tetris
             Score.Content = 0;
             level = 1;
             Level_Label.Content = "Level " + level.ToString();
-            List<Rectangle> elements_delete_2 = new List<Rectangle>();
+            List<Rectangle> elements_delete = new List<Rectangle>();
 
             foreach (List<Rectangle> rects in all_figures)
             {
                 foreach (var rect in rects)
                 {
-                    elements_delete_2.Add(rect);
+                    elements_delete.Add(rect);
                 }
             }
             // all_figures is emptied before the loop below, so the inner search finds nothing;
             // only the field removal has an effect.
             all_figures.Clear();
 
-            foreach (var rect in elements_delete_2)
+            foreach (var rect in elements_delete)
             {
                 for (int i = 0; i < all_figures.Count; i++)
                 {
@@ -1870,10 +1870,10 @@ namespace Game_Tetris
                 Grid.SetRow(rectangle, item.Row);
                 Grid.SetColumn(rectangle, item.Column);
             }
-            foreach(List<SerializableFigure> pair in s.AllFiguresPositions)
+            foreach(List<SerializableFigure> figure in s.AllFiguresPositions)
             {
                 List<Rectangle> temp = new List<Rectangle>();
-                foreach(SerializableFigure item in pair)
+                foreach(SerializableFigure item in figure)
                 {
                     Rectangle rectangle = new Rectangle();
                     if (item.Color == "Red")
