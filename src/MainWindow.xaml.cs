@@ -761,8 +761,8 @@ namespace Game_Tetris
                         // full rows and the defeat check.
                         Destroy_Row(current_figure);
                         current_figure.Clear();
-                        // Every locked figure scores All_Cols, which is 10 points.
-                        score += All_Cols;
+                        // Every locked figure scores 10 points.
+                        score += 10;
                         Score.Content = score;
                         Level_Up();
                         Next_To_Queue();
@@ -809,7 +809,7 @@ namespace Game_Tetris
                     all_figures.Add(new List<Rectangle>(current_figure));
                     Destroy_Row(current_figure);
                     current_figure.Clear();
-                    score += All_Cols;
+                    score += 10;
                     Score.Content = score;
                     Level_Up();
                     Next_To_Queue();
@@ -1256,7 +1256,7 @@ namespace Game_Tetris
                     catch (FormatException) { }
                 }
 
-                score -= All_Cols;
+                score -= 10;
                 Score.Content = score;
                 // Taking points away can lower the level, and then Level_Up slows gravity again.
                 Level_Up();
