@@ -653,7 +653,7 @@ namespace Game_Tetris
                     FillBehavior = FillBehavior.Stop
                 };
 
-                // 5. Ключевые кадры для спуска и небольшого "прыжка"
+                // Ключевые кадры для спуска и небольшого "прыжка"
                 animation.KeyFrames.Add(new EasingDoubleKeyFrame
                 {
                     KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.6)), // Середина
@@ -1049,7 +1049,7 @@ namespace Game_Tetris
                 FillBehavior = FillBehavior.Stop
             };
 
-            // 5. Ключевые кадры для спуска и небольшого "прыжка"
+            // Ключевые кадры для спуска и небольшого "прыжка"
             animation.KeyFrames.Add(new EasingDoubleKeyFrame
             {
                 KeyTime = KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0.3)), // Середина
@@ -1217,7 +1217,7 @@ namespace Game_Tetris
             string seconds_string = "";
             if (seconds < 10)
             {
-                seconds_string += "0" + seconds.ToString(); ;
+                seconds_string += "0" + seconds.ToString();
             }
             else
             {
@@ -1261,14 +1261,8 @@ namespace Game_Tetris
                 // Taking points away can lower the level, and then Level_Up slows gravity again.
                 Level_Up();
 
-                // The blocks are copied first so they can be taken off the field before
-                // current_figure is cleared.
-                List<Rectangle> temp_current_figure = new List<Rectangle>();
-                foreach (Rectangle rect in current_figure)
-                {
-                    temp_current_figure.Add(rect);
-                }
-                foreach (var rect in temp_current_figure)
+                // The blocks are taken off the field before current_figure is cleared.
+                foreach (var rect in current_figure)
                 {
                     Field.Children.Remove(rect);
                 }
@@ -2049,7 +2043,7 @@ namespace Game_Tetris
                     // Rotation centre set inside the block, at 40 percent of its width and height.
                     rect.RenderTransformOrigin = new System.Windows.Point(0.4, 0.4);
                 }
-                // 6. Создаём анимацию вращения
+                // Создаём анимацию вращения
                 var rotationAnimation = new DoubleAnimation
                 {
                     To = clockwise ? 90 : -90,         // Конечный угол (90 или -90)
