@@ -228,9 +228,9 @@ namespace Game_Tetris{
                 {
                     // Only files named as Add_Save names them (save1.xml to save6.xml) are read,
                     // in the order GetFiles returns them.
-                    FileInfo[] saves = folder.GetFiles("save?.xml");
+                    FileInfo[] files = folder.GetFiles("save?.xml");
 
-                    foreach (FileInfo file in saves) {
+                    foreach (FileInfo file in files) {
                         var ser = new XmlSerializer(typeof(Save_));
 
                         // The file is opened by name relative to the working directory, the same
@@ -250,7 +250,7 @@ namespace Game_Tetris{
                             }
 
                             // Select_Save finds a save by its Number, the slot button filled here.
-                            this.saves.Add(sav);
+                            saves.Add(sav);
 
                             // A Number outside 1 to 6 is still loaded into the list but gets no
                             // slot button.
